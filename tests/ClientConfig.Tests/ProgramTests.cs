@@ -1,0 +1,121 @@
+using System;
+using System.Data.SQLite;
+using System.Diagnostics;
+using Xunit;
+
+namespace ClientConfig.Tests
+{
+    /// <summary>
+    /// Each job through the program's Main, run as a user runs it
+    /// </summary>
+    public class ProgramTests
+    {
+        static int Run(out string output, params string[] args)
+        {
+            ProcessStartInfo start = new ProcessStartInfo("mono", "ClientConfig.exe \"" + string.Join("\" \"", args) + "\"");
+            start.WorkingDirectory = AppDomain.CurrentDomain.BaseDirectory;
+            start.UseShellExecute = false;
+            start.RedirectStandardOutput = true;
+            using (Process program = Process.Start(start))
+            {
+                output = program.StandardOutput.ReadToEnd();
+                program.WaitForExit();
+                return program.ExitCode;
+            }
+        }
+
+        [Fact]
+        public void UrlGroupAndModeAreWrittenAndReadBack()
+        {
+            string output;
+            string url = "http://localhost/" + Guid.NewGuid();
+            Assert.Equal(0, Run(out output, "url", url));
+            Run(out output, "url");
+            Assert.Contains(url, output);
+
+            string group = Guid.NewGuid().ToString();
+            Assert.Equal(0, Run(out output, "group", group));
+            Run(out output, "group");
+            Assert.Contains(group, output);
+
+            Assert.Equal(0, Run(out output, "mode", "1", "2", "3"));
+            Run(out output, "mode");
+            Assert.Contains("Edition: 1", output);
+            Assert.Contains("OutofTime: 2", output);
+            Assert.Contains("CardLeave: 3", output);
+        }
+
+        [Fact]
+        public void CardAddThenShowGivesItsFieldsAndHolder()
+        {
+            string output;
+            Assert.Equal(0, Run(out output, "card", "add", "3000000001", "KEY", "alice", "pw", "CORP", "Alice", "desk 1"));
+            Assert.Equal(0, Run(out output, "card", "show", "3000000001"));
+            Assert.Contains("ConfigKey: KEY", output);
+            Assert.Contains("UserName: alice", output);
+            Assert.Contains("Password: pw", output);
+            Assert.Contains("Domain: CORP", output);
+            Assert.Contains("CardHolderName: Alice", output);
+
+            //同一张卡再加一次，持卡人被更新
+            Run(out output, "card", "add", "3000000001", "KEY", "alice", "pw", "CORP", "Bob", "desk 2");
+            Run(out output, "card", "show", "3000000001");
+            Assert.Contains("CardHolderName: Bob", output);
+        }
+
+        [Fact]
+        public void CardShowFailsForACardNeverAddedOrDeleted()
+        {
+            string output;
+            Assert.Equal(1, Run(out output, "card", "show", "3000000009"));
+            Assert.Contains("no valid card", output);
+
+            Run(out output, "card", "add", "3000000002", "KEY", "bob", "pw", "CORP", "Bob", "desk 2");
+            Assert.Equal(0, Run(out output, "card", "del", "3000000002"));
+            Assert.Equal(1, Run(out output, "card", "show", "3000000002"));
+        }
+
+        [Fact]
+        public void RecordShowsTheLogonDateTimeUntilCleared()
+        {
+            string output;
+            string when = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff");
+            CardReg.WriteValue("DateTime", when, @"Software\MIREVIK\WinLogon\Record");
+            Assert.Equal(0, Run(out output, "record"));
+            Assert.Contains(when, output);
+
+            Assert.Equal(0, Run(out output, "record", "clear"));
+            Assert.DoesNotContain(when, output);
+        }
+
+        [Fact]
+        public void RecordsListsRowsNotUploadedUntilTheirStatusIsSet()
+        {
+            string output;
+            string waiting = Guid.NewGuid().ToString(), uploaded = Guid.NewGuid().ToString();
+            DataConn db = new DataConn();
+            string insert = "insert into LogonClient (CardNo,UserName,DateTime,Result,DataStatus) values ('1',@UserName,'2026-12-15','1',@DataStatus)";
+            db.ExecuteCMD(insert, new SQLiteParameter("@UserName", waiting), new SQLiteParameter("@DataStatus", (object)0));
+            string id = db.GetFirstValue("select last_insert_rowid()");
+            db.ExecuteCMD(insert, new SQLiteParameter("@UserName", uploaded), new SQLiteParameter("@DataStatus", (object)1));
+            db.DBClose();
+
+            Assert.Equal(0, Run(out output, "records"));
+            Assert.Contains(waiting, output);
+            Assert.DoesNotContain(uploaded, output);
+
+            Assert.Equal(0, Run(out output, "records", id, "1"));
+            Assert.DoesNotContain(waiting, output);
+
+            Assert.Equal(1, Run(out output, "records", "999999999", "1"));
+        }
+
+        [Fact]
+        public void InfoReadsThisMachine()
+        {
+            string output;
+            Assert.Equal(0, Run(out output, "info"));
+            Assert.DoesNotContain("unknow", output);
+        }
+    }
+}
