@@ -25,24 +25,35 @@ namespace ClientConfig.Tests
         }
 
         [Fact]
-        public void UrlGroupAndModeAreWrittenAndReadBack()
+        public void UrlIsWrittenAndReadBack()
         {
             string output;
             string url = "http://localhost/" + Guid.NewGuid();
             Assert.Equal(0, Run(out output, "url", url));
             Run(out output, "url");
             Assert.Contains(url, output);
+        }
 
+        [Fact]
+        public void GroupIsWrittenAndReadBack()
+        {
+            string output;
             string group = Guid.NewGuid().ToString();
             Assert.Equal(0, Run(out output, "group", group));
             Run(out output, "group");
             Assert.Contains(group, output);
+        }
 
-            Assert.Equal(0, Run(out output, "mode", "1", "2", "3"));
+        [Fact]
+        public void ModeIsWrittenAndReadBack()
+        {
+            string output;
+            int n = new Random().Next(1000);
+            Assert.Equal(0, Run(out output, "mode", n.ToString(), (n + 1).ToString(), (n + 2).ToString()));
             Run(out output, "mode");
-            Assert.Contains("Edition: 1", output);
-            Assert.Contains("OutofTime: 2", output);
-            Assert.Contains("CardLeave: 3", output);
+            Assert.Contains("Edition: " + n, output);
+            Assert.Contains("OutofTime: " + (n + 1), output);
+            Assert.Contains("CardLeave: " + (n + 2), output);
         }
 
         [Fact]
