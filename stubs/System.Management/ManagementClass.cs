@@ -66,10 +66,10 @@ namespace System.Management
 
         private static ManagementObject NetworkAdapter(NetworkInterface adapter)
         {
-            string[] addresses = adapter.GetIPProperties().UnicastAddresses
-                .OrderBy(unicast => unicast.Address.AddressFamily != AddressFamily.InterNetwork)
+            UnicastIPAddressInformationCollection unicasts = adapter.GetIPProperties().UnicastAddresses;
+            string[] addresses = unicasts.OrderBy(unicast => unicast.Address.AddressFamily != AddressFamily.InterNetwork)
                 .Select(unicast => unicast.Address.ToString()).ToArray();
-            bool ipv4 = adapter.GetIPProperties().UnicastAddresses.Any(unicast => unicast.Address.AddressFamily == AddressFamily.InterNetwork);
+            bool ipv4 = unicasts.Any(unicast => unicast.Address.AddressFamily == AddressFamily.InterNetwork);
             return new ManagementObject
             {
                 { "IPEnabled", adapter.OperationalStatus == OperationalStatus.Up && adapter.NetworkInterfaceType != NetworkInterfaceType.Loopback && ipv4 },

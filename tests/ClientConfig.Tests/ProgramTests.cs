@@ -24,24 +24,16 @@ namespace ClientConfig.Tests
             }
         }
 
-        [Fact]
-        public void UrlIsWrittenAndReadBack()
+        [Theory]
+        [InlineData("url")]
+        [InlineData("group")]
+        public void UrlAndGroupAreWrittenAndReadBack(string command)
         {
             string output;
-            string url = "http://localhost/" + Guid.NewGuid();
-            Assert.Equal(0, Run(out output, "url", url));
-            Run(out output, "url");
-            Assert.Contains(url, output);
-        }
-
-        [Fact]
-        public void GroupIsWrittenAndReadBack()
-        {
-            string output;
-            string group = Guid.NewGuid().ToString();
-            Assert.Equal(0, Run(out output, "group", group));
-            Run(out output, "group");
-            Assert.Contains(group, output);
+            string value = "http://localhost/" + Guid.NewGuid();
+            Assert.Equal(0, Run(out output, command, value));
+            Run(out output, command);
+            Assert.Contains(value, output);
         }
 
         [Fact]
