@@ -192,6 +192,7 @@ namespace ClientConfig
             {
                 RegistryKey regkey = hklm.CreateSubKey(path);
                 object o = regkey.GetValue(ValueName);
+                regkey.Close();
                 if (o == null)
                 {
                     return "";
@@ -212,6 +213,7 @@ namespace ClientConfig
             {
                 RegistryKey regkey = hklm.CreateSubKey(CardKey);
                 object o = regkey.GetValue(CardNo);
+                regkey.Close();
 
                 if (o == null)
                 {
@@ -259,6 +261,7 @@ namespace ClientConfig
                 }
 
                 o = regkey.GetValue("CardLeave");
+                regkey.Close();
                 if (o == null)
                 {
                     Method2 = 0;

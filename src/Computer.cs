@@ -203,6 +203,7 @@ namespace ClientConfig
         public static string GetDomain()
         {
                 WindowsIdentity current = WindowsIdentity.GetCurrent();
+                current.Dispose();
                 return System.Environment.UserDomainName;
             
         }

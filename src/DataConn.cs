@@ -81,6 +81,7 @@ namespace ClientConfig
                     {
                         connected = false;
                         DBClose();
+                        throw;
                     }
                 }
             }
@@ -160,6 +161,8 @@ namespace ClientConfig
         public DataSet GetQuery(string strcmd)
         {
             DataSet ds = new DataSet();
+            if (!connected)
+                DBOpen();
 
             lock (objforlock)
             {

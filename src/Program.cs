@@ -1,5 +1,6 @@
 using System;
 using System.Data;
+using System.Data.SQLite;
 
 namespace ClientConfig
 {
@@ -26,6 +27,10 @@ namespace ClientConfig
             catch (FormatException)
             {
                 return Fail(Usage);
+            }
+            catch (SQLiteException e)
+            {
+                return Fail(e.Message);
             }
             finally
             {
@@ -138,7 +143,6 @@ namespace ClientConfig
             }
             if (command == "records" && (args.Length == 1 || args.Length == 3))
             {
-                //GetQuery不会自己打开连接
                 if (!db.DBOpen())
                 {
                     return Fail("cannot open the database");

@@ -1,6 +1,7 @@
 using System;
 using System.Data.SQLite;
 using System.Diagnostics;
+using System.IO;
 using Xunit;
 
 namespace ClientConfig.Tests
@@ -64,6 +65,19 @@ namespace ClientConfig.Tests
             Run(out output, "card", "add", "3000000001", "KEY", "alice", "pw", "CORP", "Bob", "desk 2");
             Run(out output, "card", "show", "3000000001");
             Assert.Contains("CardHolderName: Bob", output);
+
+            //数据库写不进去时，不能报成功
+            string dbFile = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Data", "CardLogonData8.db");
+            File.Move(dbFile, dbFile + ".bak");
+            try
+            {
+                Assert.Equal(1, Run(out output, "card", "add", "3000000003", "KEY", "carol", "pw", "CORP", "Carol", "desk 3"));
+            }
+            finally
+            {
+                File.Delete(dbFile);
+                File.Move(dbFile + ".bak", dbFile);
+            }
         }
 
         [Fact]
@@ -102,6 +116,11 @@ namespace ClientConfig.Tests
             string id = db.GetFirstValue("select last_insert_rowid()");
             db.ExecuteCMD(insert, new SQLiteParameter("@UserName", uploaded), new SQLiteParameter("@DataStatus", (object)1));
             db.DBClose();
+
+            //新实例不先打开连接也能查到
+            DataConn fresh = new DataConn();
+            Assert.Single(fresh.GetRecordsWithoutUp().Tables[0].Select("UserName='" + waiting + "'"));
+            fresh.DBClose();
 
             Assert.Equal(0, Run(out output, "records"));
             Assert.Contains(waiting, output);
