@@ -30,7 +30,7 @@ namespace ClientConfig
                 conn.Open();
                 connected = true;
             }
-            catch (Exception err)
+            catch (Exception)
             {
                 connected = false;
             }
@@ -77,7 +77,7 @@ namespace ClientConfig
                             affect = cmd.ExecuteNonQuery();
                         }
                     }
-                    catch (Exception err)
+                    catch (Exception)
                     {
                         connected = false;
                         DBClose();
@@ -114,7 +114,7 @@ namespace ClientConfig
                                 result = Convert.ToString(retObj);
                         }
                     }
-                    catch (Exception err)
+                    catch (Exception)
                     {
                         connected = false;
                         DBClose();
@@ -147,7 +147,7 @@ namespace ClientConfig
                                 result = Convert.ToInt32(retObj);
                         }
                     }
-                    catch (Exception err)
+                    catch (Exception)
                     {
                         connected = false;
                         DBClose();
@@ -172,11 +172,11 @@ namespace ClientConfig
                     {
                         using (SQLiteCommand cmd = new SQLiteCommand(strcmd, conn))
                         {
-                            SQLiteDataAdapter address = new SQLiteDataAdapter(cmd);
-                            address.Fill(ds);
+                            SQLiteDataAdapter adapter = new SQLiteDataAdapter(cmd);
+                            adapter.Fill(ds);
                         }
                     }
-                    catch (Exception err)
+                    catch (Exception)
                     {
 
                     }
@@ -220,25 +220,25 @@ namespace ClientConfig
         /// <summary>
         /// 删除一张已经失效的卡
         /// </summary>
-        /// <param name="Cardo"></param>
-        public void DeleteCard(string Cardo)
+        /// <param name="CardNo"></param>
+        public void DeleteCard(string CardNo)
         {
             StringBuilder sb = new StringBuilder();
             sb.Append("delete from  LogonCards where  ");
             sb.Append(" CardNo=@CardNo");
-            this.ExecuteCMD(sb.ToString(), new SQLiteParameter("@CardNo", Cardo ?? ""));
+            this.ExecuteCMD(sb.ToString(), new SQLiteParameter("@CardNo", CardNo ?? ""));
         }
 
         /// <summary>
         /// 修改指定卡的名称和描述
         /// </summary>
-        public void UpdateCardInfo(string Cardo, string CardInfo, string CardHolder)
+        public void UpdateCardInfo(string CardNo, string CardInfo, string CardHolder)
         {
             StringBuilder sb = new StringBuilder();
             sb.Append("Select count(*) as existcount from LogonCards where  ");
             sb.Append(" CardNo=@CardNo");
             //如果已经存在，就更新
-            if (GetFirstIntValue(sb.ToString(), new SQLiteParameter("@CardNo", Cardo ?? "")) > 0)
+            if (GetFirstIntValue(sb.ToString(), new SQLiteParameter("@CardNo", CardNo ?? "")) > 0)
             {
                 sb.Clear();
                 sb.Append("update LogonCards set ");
@@ -248,7 +248,7 @@ namespace ClientConfig
                 this.ExecuteCMD(sb.ToString(),
                     new SQLiteParameter("@CardHolderName", CardHolder ?? ""),
                     new SQLiteParameter("@CardInfo", CardInfo ?? ""),
-                    new SQLiteParameter("@CardNo", Cardo ?? ""));
+                    new SQLiteParameter("@CardNo", CardNo ?? ""));
                 return;
             }
             //不存在，直接插入
@@ -257,7 +257,7 @@ namespace ClientConfig
             sb.Append("values(@CardNo,@CardHolderName,@CardInfo) ");
 
             this.ExecuteCMD(sb.ToString(),
-                new SQLiteParameter("@CardNo", Cardo ?? ""),
+                new SQLiteParameter("@CardNo", CardNo ?? ""),
                 new SQLiteParameter("@CardHolderName", CardHolder ?? ""),
                 new SQLiteParameter("@CardInfo", CardInfo ?? ""));
         }
