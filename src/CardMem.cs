@@ -190,9 +190,8 @@ namespace ClientConfig
         public byte GetCardUIDCheck(string cardno)
         {
             byte myCHKBYTE = 0;
-            string sNo = cardno;
             UInt32 n = 0;
-            if (UInt32.TryParse(sNo, out n))
+            if (UInt32.TryParse(cardno, out n))
             {
                 byte[] bytes = BitConverter.GetBytes(n);
                 foreach (byte bb in bytes)

@@ -198,8 +198,7 @@ namespace ClientConfig
                     return "";
                 }
                 
-                string s = Convert.ToString(o);
-                return s;
+                return Convert.ToString(o);
             }
             catch
             {

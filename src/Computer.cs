@@ -41,9 +41,9 @@ namespace ClientConfig
                 string mac = "";
                 ManagementClass mc;
                 mc = new ManagementClass("Win32_NetworkAdapterConfiguration");
-                ManagementObjectCollection moc2 = mc.GetInstances();
+                ManagementObjectCollection moc = mc.GetInstances();
 
-                foreach (ManagementObject mo in moc2)
+                foreach (ManagementObject mo in moc)
                 {
                     if ((bool)mo["IPEnabled"])
                     {
@@ -51,7 +51,7 @@ namespace ClientConfig
                         break;
                     }
                 }
-                moc2 = null;
+                moc = null;
                 mc = null;
                 return mac;
             }
@@ -71,13 +71,13 @@ namespace ClientConfig
             {
                 string HDid = "";
                 ManagementClass mc = new ManagementClass("Win32_DiskDrive");
-                ManagementObjectCollection moc1 = mc.GetInstances();
+                ManagementObjectCollection moc = mc.GetInstances();
 
-                foreach (ManagementObject mo in moc1)
+                foreach (ManagementObject mo in moc)
                 {
                     HDid = (string)mo.Properties["Model"].Value;
                 }
-                moc1 = null;
+                moc = null;
                 mc = null;
                 return HDid;
             }
@@ -127,9 +127,7 @@ namespace ClientConfig
         {
             try
             {
-                string st = "";
-                st = Environment.UserName;
-                return st;
+                return Environment.UserName;
             }
             catch
             {

@@ -106,7 +106,7 @@ namespace ClientConfig
             if (command == "card" && sub == "show" && args.Length == 3)
             {
                 string cardno = args[2];
-                CardMem card = new CardMem((byte)0);
+                CardMem card = new CardMem(0);
                 if (!card.DecodeAllBytes(CardReg.GetbytesValue(cardno), card.GetCardUIDCheck(cardno)))
                 {
                     return Fail("no valid card " + cardno);
