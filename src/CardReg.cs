@@ -32,10 +32,10 @@ namespace ClientConfig
         /// <summary>
         /// 将二进制保存到WinLogon
         /// </summary>
-        /// <param name="CardNo"></param>
+        /// <param name="Key"></param>
         /// <param name="Data"></param>
         /// <returns></returns>
-        public static bool WriteValue(string CardNo, byte[] Data,string path)
+        public static bool WriteValue(string Key, byte[] Data,string path)
         {
            
             bool result = false;
@@ -43,7 +43,7 @@ namespace ClientConfig
             try
             {
                 RegistryKey regkey = hklm.CreateSubKey(path);
-                regkey.SetValue(CardNo, Data, RegistryValueKind.Binary);
+                regkey.SetValue(Key, Data, RegistryValueKind.Binary);
                 regkey.Close();
                 result = true;
             }
@@ -67,10 +67,10 @@ namespace ClientConfig
         /// <summary>
         /// 将Int型写到指定目录
         /// </summary>
-        /// <param name="CardNo"></param>
+        /// <param name="Key"></param>
         /// <param name="Data"></param>
         /// <returns></returns>
-        public static bool WriteIntValue(string CardNo, int Data,string path)
+        public static bool WriteIntValue(string Key, int Data,string path)
         {
             bool result = false;
             RegistryKey hklm = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, (Environment.Is64BitOperatingSystem ? RegistryView.Registry64 : RegistryView.Registry32));
@@ -78,7 +78,7 @@ namespace ClientConfig
             try
             {
                 RegistryKey regkey = hklm.CreateSubKey(path);
-                regkey.SetValue(CardNo, Data, RegistryValueKind.DWord);
+                regkey.SetValue(Key, Data, RegistryValueKind.DWord);
                 regkey.Close();
                 result = true;
             }
